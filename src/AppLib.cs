@@ -121,7 +121,8 @@ namespace RENVETRA
         public static SqlConnection GetConnOBRINIA()
         {
             string ip, port, id, pw, name;
-            ip = "203.0.113.10"; 
+            ip = GetConfigValue("OBRINIA", "ip");
+            if (string.IsNullOrWhiteSpace(ip)) ip = "203.0.113.10";
             port = "4433";
              id = "DB_USER";
              pw = "DB_PASSWORD";
