@@ -18,8 +18,7 @@ namespace RENVETRA
     public class AppLib
     {
         /// <summary>
-        /// Builds a dictionary from the HospitalInfo nodes, but always returns null, so callers get
-        /// nothing from it.
+        /// Builds a dictionary from the HospitalInfo settings, setting name to value.
         /// </summary>
         public static Dictionary<string, string> GetConfig()
         {
@@ -28,13 +27,13 @@ namespace RENVETRA
             string fileXML = @"C:\LabSpear\RENVETRA.xml";
             XmlDocument xlzem = new XmlDocument();
             xlzem.Load(fileXML);
-            foreach (XmlNode aNode in xlzem.SelectNodes("HospitalInfo"))
+            foreach (XmlNode aNode in xlzem.SelectNodes("/*/HospitalInfo/*"))
             {
                 // Add throws on a duplicate key, so two nodes giving the same key fail the whole
                 // load.
-                dc.Add(aNode.Attributes["value"].ToString(), aNode.Attributes["value"].Value);
+                dc.Add(aNode.Name, aNode.Attributes["value"].Value);
             }
-            return null;
+            return dc;
         }
         public static string GetConfigValue(string group, string id)
         {

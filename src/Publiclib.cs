@@ -50,8 +50,8 @@ select getdate() as sysDate";
             
             MessageBoxButtons buttons = MessageBoxButtons.OK;
             bool isWarning = kind == "오류";
-            // kind is used as the title, and the same Asterisk icon is shown for every kind.
-            MessageBox.Show(form, exMessage, kind, buttons, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
+            // kind is used as the title; an error shows the warning icon, every other kind Asterisk.
+            MessageBox.Show(form, exMessage, kind, buttons, isWarning ? MessageBoxIcon.Warning : MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
         }
 
        
@@ -70,9 +70,9 @@ select getdate() as sysDate";
             int year = int.Parse(DateTime.Now.ToString("yyyy"));
             int birth = int.Parse(birthDay.Substring(0, 4));
 
-            // Only the years are subtracted, so birthDay "19901231" in the year 2024 gives 34 even
-            // before the birthday.
+            // One year less while this year's birthday (month and day) has not come yet.
             int ageCount = year - birth;
+            if (string.CompareOrdinal(DateTime.Now.ToString("MMdd"), birthDay.Substring(4, 4)) < 0) ageCount--;
 
             return ageCount.ToString().ToString();            
         }
