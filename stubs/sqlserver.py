@@ -64,7 +64,7 @@ def run(sql):
 class Handler(socketserver.StreamRequestHandler):
     def handle(self):
         while True:
-            kind, data = 0, b""
+            data = b""
             while True:
                 head = self.rfile.read(8)
                 if len(head) < 8:
