@@ -123,8 +123,8 @@ namespace RENVETRA
             ip = GetConfigValue("OBRINIA", "ip");
             if (string.IsNullOrWhiteSpace(ip)) ip = "203.0.113.10";
             port = "4433";
-             id = "DB_USER";
-             pw = "DB_PASSWORD";
+             id = GetConfigValue("OBRINIA", "id");
+             pw = GetConfigValue("OBRINIA", "password");
             name = "LabSpearITG";
 
             string dbConect =  string.Format("Data Source={0},{1};", ip, port) +

@@ -84,6 +84,18 @@ public class LibraryTests : IClassFixture<Servers>
     }
 
     [Fact]
+    public void ObriniaLogsInWithTheUserOfItsSettings()
+    {
+        File.WriteAllText(Servers.SettingsFile, File.ReadAllText(Servers.SettingsFile).Replace("DB_USER", "lab"));
+        try
+        {
+            using (SqlConnection conn = AppLib.GetConnOBRINIA())
+                Assert.Equal("lab", new SqlConnectionStringBuilder(conn.ConnectionString).UserID);
+        }
+        finally { Servers.WriteSettings("1433"); }
+    }
+
+    [Fact]
     public void CommandAndQueryReachTheirOwnDatabase()
     {
         Assert.Equal(2, AppLib.ExecuteQuery("EMR", "lab", "create table patient (id int, name nvarchar(20)); insert into patient values (1, 'Kim'), (2, null)"));
