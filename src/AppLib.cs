@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
 using VAkos;
@@ -46,9 +47,8 @@ namespace RENVETRA
                 string key = group + "/" + id;
                 if (!File.Exists(fileXML)) return string.Empty;
                 string value = config.Settings[key].Value;
-                // Every "amp" in the stored text becomes "&", including where "amp" is part of a
-                // longer word.
-                if (value.Contains("amp")) value = value.Replace("amp", "&");
+                // Every "amp" that stands as a word of its own in the stored text becomes "&".
+                if (value.Contains("amp")) value = Regex.Replace(value, @"\bamp\b", "&");
                 return value;
             }
             catch (System.Exception)

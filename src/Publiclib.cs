@@ -12,18 +12,18 @@ namespace RENVETRA
         /// </summary>
         public static DateTime ServerDateTime(string dbKind, string orgName, int addDays)
         {
-            // If the query fails, the local clock is returned instead of the server time.
+            // If the query fails, the local clock plus addDays is returned instead of the server time.
             DateTime dt = DateTime.MinValue;
             try
             {
-                dt = DateTime.Now;
+                dt = DateTime.Now.AddDays(addDays);
                 string sql = @"
 select getdate() as sysDate";
                 DataTable dataTable = AppLib.SelectQuery(dbKind, orgName, sql);
                 if (dataTable != null)
                 {
                     // Parses the server time from its text form with the current culture. A parse
-                    // failure falls back to the local time, with addDays not applied.
+                    // failure falls back to the local time, with addDays applied.
                     dt = DateTime.Parse(dataTable.Rows[0]["sysDate"].ToString());
                     if (addDays != 0) dt = dt.AddDays(addDays);
                 }

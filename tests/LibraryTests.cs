@@ -45,6 +45,7 @@ public class LibraryTests : IClassFixture<Servers>
     {
         Assert.Equal("127.0.0.1", AppLib.GetConfigValue("DBInfo", "ip"));
         Assert.Equal("Kim & Lee Hospital", AppLib.GetConfigValue("HospitalInfo", "name"));
+        Assert.Equal("stamp", AppLib.GetConfigValue("DBInfo", "password"));
     }
 
     [Fact]
