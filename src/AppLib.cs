@@ -26,9 +26,9 @@ namespace RENVETRA
               
             Dictionary<string, string> dc = new Dictionary<string, string>(); 
             string fileXML = @"C:\LabSpear\RENVETRA.xml";
-            XmlDocument xlzem = new XmlDocument();
-            xlzem.Load(fileXML);
-            foreach (XmlNode aNode in xlzem.SelectNodes("/*/HospitalInfo/*"))
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.Load(fileXML);
+            foreach (XmlNode aNode in xmlDoc.SelectNodes("/*/HospitalInfo/*"))
             {
                 // Add throws on a duplicate key, so two nodes giving the same key fail the whole
                 // load.
