@@ -159,13 +159,11 @@ namespace RENVETRA
                 // takes that and still returns null.
                 try
                 {
-                    string sqlFormat = sql;
-
                     DataTable dataTable = new DataTable();
                     SqlDataAdapter adapter = new SqlDataAdapter(new SqlCommand()
                     {
                         Connection = conn,
-                        CommandText = sqlFormat
+                        CommandText = sql
                     });
                     adapter.Fill(dataTable);
 
@@ -200,7 +198,6 @@ namespace RENVETRA
                     // The ";" is added even when the command already ends with one.
                     string sqlFormat = sql + ";";
 
-                    DataTable dataTable = new DataTable();                   
                     return  new SqlCommand() { Connection = conn, CommandText = sqlFormat }.ExecuteNonQuery();                   
                 }
                 catch (System.Exception ex)

@@ -61,7 +61,6 @@ select getdate() as sysDate";
         /// </summary>
         public static string GetAgeByBirth(string birthDay)
         {
-            string age = string.Empty;
             int val = 0;
             // Needs at least 8 characters that parse as an int, for example "19900515". A longer
             // string that overflows int is refused.
@@ -74,7 +73,7 @@ select getdate() as sysDate";
             int ageCount = year - birth;
             if (string.CompareOrdinal(DateTime.Now.ToString("MMdd"), birthDay.Substring(4, 4)) < 0) ageCount--;
 
-            return ageCount.ToString().ToString();            
+            return ageCount.ToString();            
         }
 
        public static string GetRedirectScript(string nextPageMessage, string nextPageUrl)
